@@ -1,0 +1,133 @@
+using System;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+    #nullable disable
+
+    /// <summary>
+    /// Converts s to a multibyte string in the caller's buffer, which must be large enough for the
+    /// whole result. When s cannot be marshalled, the buffer is returned unchanged.
+    /// </summary>
+    internal unsafe static sbyte* CopyToAnsi(string s, sbyte* pcUnmanagedString)
+    {
+        try
+        {
+            char* wide = (char*)Marshal.StringToHGlobalAuto(s).ToPointer();
+            // Scans for the terminator so the character count can be passed to wcstombs.
+            char* end = wide;
+            while (*end != '\0')
+            {
+                end++;
+            }
+            uint count = (uint)(end - wide);
+            // Only count characters are converted and no terminator is written, so the buffer must
+            // already end in zero past the copied text.
+            wcstombs(pcUnmanagedString, wide, count);
+            // Frees the global copy made above. An exception thrown before this line leaves it
+            // unfreed.
+            Marshal.FreeHGlobal(new IntPtr(wide));
+        }
+        catch (ArgumentException)
+        {
+        }
+        catch (OutOfMemoryException)
+        {
+        }
+        return pcUnmanagedString;
+    }
+
+    /// <summary>
+    /// Copies both terminated names into the reader block, the data name at offset 1412 and the
+    /// schema name at offset 1152.
+    /// </summary>
+    internal unsafe static CXmlReader* InitializeReader(CXmlReader* reader, sbyte* xmlFilename, sbyte* schemaFilename)
+    {
+        sbyte* xmlTarget = (sbyte*)((byte*)reader + 1412);
+        sbyte current;
+        do
+        {
+            current = *xmlFilename;
+            *xmlTarget = current;
+            xmlFilename++;
+            xmlTarget++;
+        }
+        while (current != 0);
+
+        // The schema name gets 260 bytes before the data name starts, so a longer schema name runs
+        // into the data name.
+        sbyte* schemaTarget = (sbyte*)((byte*)reader + 1152);
+        do
+        {
+            current = *schemaFilename;
+            *schemaTarget = current;
+            schemaFilename++;
+            schemaTarget++;
+        }
+        while (current != 0);
+
+        return reader;
+    }
+
+    /// <summary>
+    /// Returns 1 only when both files exist and the read buffer at offset 1144 was allocated. The
+    /// buffer is sized to the larger file plus 2000 bytes.
+    /// </summary>
+    internal unsafe static int ValidateFiles(CXmlReader* thunk)
+    {
+        sbyte* xmlFilename = (sbyte*)((byte*)thunk + 1412);
+        if (xmlFilename == null || *xmlFilename == 0 || _access(xmlFilename, 0) != 0)
+        {
+            return 0;
+        }
+        sbyte* schemaFilename = (sbyte*)((byte*)thunk + 1152);
+        if (schemaFilename == null || *schemaFilename == 0 || _access(schemaFilename, 0) != 0)
+        {
+            return 0;
+        }
+        // For example, sizes of 5000 and 3000 give a 7000 byte buffer.
+        int* bufferSize = (int*)((byte*)thunk + 1148);
+        *bufferSize = (int)et(thunk, xmlFilename);
+        if ((int)et(thunk, schemaFilename) > *bufferSize)
+        {
+            *bufferSize = (int)et(thunk, schemaFilename);
+        }
+        *bufferSize = *bufferSize + 2000;
+        void* buffer = @new((uint)*bufferSize);
+        *(int*)((byte*)thunk + 1144) = (int)buffer;
+        return buffer != null ? 1 : 0;
+    }
+
+    /// <summary>
+    /// Returns null on any failure. The class and root pointers are stored at offsets 136 and 140
+    /// so that Close can release them.
+    /// </summary>
+    internal unsafe static AXElement* ParseDocument(CXmlReader* thunk)
+    {
+        ax_initialize((void*)cu, (void*)cv);
+        if (ax_initializeClassParser((AXClassContext*)thunk) != 0)
+        {
+            return (AXElement*)null;
+        }
+        AXElementClass* thunk2 = ew(thunk);
+        *(int*)((byte*)thunk + 136) = (int)thunk2;
+        if (thunk2 == null)
+        {
+            return (AXElement*)null;
+        }
+        // The parse context sits at offset 40 and is given a 16 MiB (16777216 byte) chunk size.
+        if (ax_initializeParser((AXParseContext*)((byte*)thunk + 40), 16777216u) != 0)
+        {
+            return (AXElement*)null;
+        }
+        AXElement* thunk3 = ex(thunk);
+        *(int*)((byte*)thunk + 140) = (int)thunk3;
+        if (thunk3 == null)
+        {
+            // Runs whenever parsing returns no root.
+            ev(thunk);
+            return (AXElement*)null;
+        }
+        return thunk3;
+    }
+}
