@@ -13,16 +13,10 @@ internal partial class Module1
     {
         try
         {
-            char* wide = (char*)Marshal.StringToHGlobalAuto(s).ToPointer();
-            // Scans for the terminator so the character count can be passed to wcstombs.
-            char* end = wide;
-            while (*end != '\0')
-            {
-                end++;
-            }
-            uint count = (uint)(end - wide);
-            // Only count characters are converted and no terminator is written, so the buffer must
-            // already end in zero past the copied text.
+            char* wide = (char*)Marshal.StringToHGlobalUni(s).ToPointer();
+            // The byte count of the whole result, which a character may take more than one byte of.
+            uint count = wcstombs(null, wide, 0);
+            // No terminator is written, so the buffer must already end in zero past the copied text.
             wcstombs(pcUnmanagedString, wide, count);
             // Frees the global copy made above. An exception thrown before this line leaves it
             // unfreed.
@@ -129,5 +123,93 @@ internal partial class Module1
             return (AXElement*)null;
         }
         return thunk3;
+    }
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal unsafe delegate void* MallocFunction(uint size);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    internal unsafe delegate void FreeFunction(void* p);
+
+    // The delegates stay referenced so that the addresses handed to ax_initialize stay valid.
+    unsafe static readonly MallocFunction mallocFunction = malloc;
+    unsafe static readonly FreeFunction freeFunction = free;
+
+    internal static readonly IntPtr cu = Marshal.GetFunctionPointerForDelegate(mallocFunction);
+    internal static readonly IntPtr cv = Marshal.GetFunctionPointerForDelegate(freeFunction);
+
+    /// <summary>
+    /// Returns the size in bytes of the named file, or 0 when it is not found.
+    /// </summary>
+    internal unsafe static uint et(CXmlReader* reader, sbyte* filename)
+    {
+        _finddata64i32_t data;
+        int handle = _findfirst64i32(filename, &data);
+        if (handle == -1)
+        {
+            return 0;
+        }
+        _findclose(handle);
+        return *(uint*)((byte*)&data + 32);
+    }
+
+    /// <summary>
+    /// Reads the schema named at offset 1152 into the read buffer and compiles it in the class
+    /// context. Returns null when the file cannot be opened or the schema does not compile.
+    /// </summary>
+    internal unsafe static AXElementClass* ew(CXmlReader* reader)
+    {
+        sbyte* text = ReadIntoBuffer(reader, (sbyte*)((byte*)reader + 1152));
+        if (text == null)
+        {
+            return (AXElementClass*)null;
+        }
+        return ax_classFromString(text, (AXClassContext*)reader);
+    }
+
+    /// <summary>
+    /// Reads the data file named at offset 1412 into the read buffer and parses it against the class
+    /// stored at offset 136. Returns the root element, or null.
+    /// </summary>
+    internal unsafe static AXElement* ex(CXmlReader* reader)
+    {
+        sbyte* text = ReadIntoBuffer(reader, (sbyte*)((byte*)reader + 1412));
+        if (text == null)
+        {
+            return (AXElement*)null;
+        }
+        AXElementClass* elementClass = (AXElementClass*)*(int*)((byte*)reader + 136);
+        return ax_parse((AXParseContext*)((byte*)reader + 40), text, elementClass, 1);
+    }
+
+    /// <summary>
+    /// Reports the parse context's error code, line and column through OutputDebugStringA.
+    /// </summary>
+    internal unsafe static void ev(CXmlReader* reader)
+    {
+        int* context = (int*)((byte*)reader + 40);
+        string message = string.Format("XML parse error {0} at line {1}, column {2}\n", context[0], context[1], context[2]);
+        // stackalloc zeroes the block, so the copied text ends in zero.
+        sbyte* text = stackalloc sbyte[message.Length + 1];
+        OutputDebugStringA(CopyToAnsi(message, text));
+    }
+
+    /// <summary>
+    /// Reads the named file into the buffer at offset 1144, whose size is at 1148, and ends the text
+    /// with a zero. Returns null when the file cannot be opened.
+    /// </summary>
+    unsafe static sbyte* ReadIntoBuffer(CXmlReader* reader, sbyte* filename)
+    {
+        sbyte* mode = stackalloc sbyte[] { (sbyte)'r', (sbyte)'b', 0 };
+        _iobuf* file = fopen(filename, mode);
+        if (file == null)
+        {
+            return (sbyte*)null;
+        }
+        sbyte* buffer = (sbyte*)*(int*)((byte*)reader + 1144);
+        uint length = fread(buffer, 1u, (uint)(*(int*)((byte*)reader + 1148) - 1), file);
+        fclose(file);
+        buffer[length] = 0;
+        return buffer;
     }
 }

@@ -35,6 +35,15 @@ public class AsmXmlReader_Mivaria
     }
 
     /// <summary>
+    /// Gives each name a zeroed 260-byte block, the name size that the reader block keeps.
+    /// </summary>
+    unsafe public AsmXmlReader_Mivaria()
+    {
+        this.m_acXmlFilename = (sbyte*)Module1.@new(260u);
+        this.m_acSchemaFilename = (sbyte*)Module1.@new(260u);
+    }
+
+    /// <summary>
     /// Each pointer is set to null after it is freed, so a second call to Close does nothing.
     /// </summary>
     unsafe public void Close()
