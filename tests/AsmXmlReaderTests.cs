@@ -38,8 +38,9 @@ public class AsmXmlReaderTests : IDisposable
         return result;
     }
 
-    // The bytes mapped between 256 MiB and 2 GiB, where the stand-ins place every native block.
-    static long LowMemory() => File.ReadAllLines("/proc/self/maps")
+    // The bytes mapped read-write between 256 MiB and 2 GiB, where the stand-ins place every native
+    // block; the runtime's compiled code there is mapped executable and is not counted.
+    static long LowMemory() => File.ReadAllLines("/proc/self/maps").Where(line => line.Split(' ')[1] == "rw-p")
         .Select(line => line.Split(' ')[0].Split('-').Select(a => long.Parse(a, NumberStyles.HexNumber)).ToArray())
         .Where(range => range[0] >= 0x10000000 && range[1] <= 0x80000000)
         .Sum(range => range[1] - range[0]);
