@@ -6,8 +6,8 @@ internal partial class Module1
     #nullable disable
 
     /// <summary>
-    /// Converts s to a multibyte string in the caller's buffer, which must be large enough for the
-    /// whole result. When s cannot be marshalled, the buffer is returned unchanged.
+    /// Converts s to a multibyte string in the caller's buffer. When s cannot be marshalled, or its
+    /// result does not fit a 260-byte name with its terminator, the buffer is returned unchanged.
     /// </summary>
     internal unsafe static sbyte* CopyToAnsi(string s, sbyte* pcUnmanagedString)
     {
@@ -17,7 +17,7 @@ internal partial class Module1
             // The byte count of the whole result, which a character may take more than one byte of.
             uint count = wcstombs(null, wide, 0);
             // No terminator is written, so the buffer must already end in zero past the copied text.
-            wcstombs(pcUnmanagedString, wide, count);
+            wcstombs(pcUnmanagedString, wide, count < 260u ? count : 0u);
             // Frees the global copy made above. An exception thrown before this line leaves it
             // unfreed.
             Marshal.FreeHGlobal(new IntPtr(wide));
@@ -32,11 +32,16 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Copies both terminated names into the reader block, the data name at offset 1412 and the
-    /// schema name at offset 1152.
+    /// Zeroes the reader block, so that Close finds no buffer and empty contexts when Open fails early,
+    /// then copies both terminated names of at most 260 bytes into it, the data name at offset 1412
+    /// and the schema name at offset 1152.
     /// </summary>
     internal unsafe static CXmlReader* InitializeReader(CXmlReader* reader, sbyte* xmlFilename, sbyte* schemaFilename)
     {
+        for (int i = 0; i < 1672; i++)
+        {
+            ((byte*)reader)[i] = 0;
+        }
         sbyte* xmlTarget = (sbyte*)((byte*)reader + 1412);
         sbyte current;
         do
@@ -48,8 +53,7 @@ internal partial class Module1
         }
         while (current != 0);
 
-        // The schema name gets 260 bytes before the data name starts, so a longer schema name runs
-        // into the data name.
+        // The schema name gets 260 bytes before the data name starts.
         sbyte* schemaTarget = (sbyte*)((byte*)reader + 1152);
         do
         {

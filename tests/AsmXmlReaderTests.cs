@@ -65,6 +65,9 @@ public class AsmXmlReaderTests : IDisposable
         Assert.Equal(-1, Open(data, Path.Combine(folder, "missing.xml")));
         Assert.Equal(-1, Open(data, Write("noid.xml", Schema.Replace("\"103\"", "\"1o3\""))));
         Assert.Equal(-1, Open(Write("mismatch.xml", Data.Replace("</account>", "</acount>")), schema));
+        // An existing data file whose name does not fit the reader block's 260 bytes.
+        string deep = Directory.CreateDirectory(Path.Combine(folder, new string('d', 250))).Name;
+        Assert.Equal(-1, Open(Write(Path.Combine(deep, "data.xml"), Data), schema));
     }
 
     [Fact]
