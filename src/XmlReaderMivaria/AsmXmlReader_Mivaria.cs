@@ -91,8 +91,7 @@ public class AsmXmlReader_Mivaria
         sbyte* thunk2 = (sbyte*)this.m_acXmlFilename;
         sbyte* thunk;
         for (thunk = thunk2; *thunk != 0; thunk = (sbyte*)((nint)thunk + 1)) { }
-        // An empty converted name, which a name too long for its 260-byte block also gives, is
-        // rejected before any reader memory is allocated.
+        // An empty converted name is rejected before any reader memory is allocated.
         if ((nuint)((nint)thunk - (nint)thunk2) < (nuint)(nint)1)
         {
             return -1;
