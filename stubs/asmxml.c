@@ -1,6 +1,6 @@
 /*
  * Stand-in for the AsmXml parser, which is 32-bit x86 assembly that cannot load here. It holds the
- * seven ax_ calls of src/Module1__Methods1.cs: a schema of the form
+ * seven ax_ calls of src/NativeMethods.Imports.cs: a schema of the form
  * <schema><document name="records"><collection name="account" id="100">...</collection></document></schema>
  * compiles to element classes, and a document parses against them to a tree of elements, each an
  * id at offset 0, then its next sibling, first child and last child as 32-bit addresses. Everything

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the pieces of the Windows C runtime and kernel32 that src/Module1__Methods1.cs
+ * Stand-in for the pieces of the Windows C runtime and kernel32 that src/NativeMethods.Imports.cs
  * imports and that Linux lacks or gives another meaning: operator new and delete, malloc and free,
  * wcstombs with a 16-bit wchar_t, _findfirst64i32 and _findclose, and OutputDebugStringA.
  * The library comes from a 32-bit build that keeps addresses in 32-bit fields, so every block

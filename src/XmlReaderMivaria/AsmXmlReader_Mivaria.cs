@@ -39,8 +39,8 @@ public class AsmXmlReader_Mivaria
     /// </summary>
     unsafe public AsmXmlReader_Mivaria()
     {
-        this.m_acXmlFilename = (sbyte*)Module1.@new(260u);
-        this.m_acSchemaFilename = (sbyte*)Module1.@new(260u);
+        this.m_acXmlFilename = (sbyte*)NativeMethods.@new(260u);
+        this.m_acSchemaFilename = (sbyte*)NativeMethods.@new(260u);
     }
 
     /// <summary>
@@ -51,13 +51,13 @@ public class AsmXmlReader_Mivaria
         sbyte* thunk = this.m_acXmlFilename;
         if (0 != (long)(nint)thunk)
         {
-            Module1.delete((void*)thunk);
+            NativeMethods.delete((void*)thunk);
             this.m_acXmlFilename = (sbyte*)null;
         }
         sbyte* thunk2 = this.m_acSchemaFilename;
         if (0 != (long)(nint)thunk2)
         {
-            Module1.delete((void*)thunk2);
+            NativeMethods.delete((void*)thunk2);
             this.m_acSchemaFilename = (sbyte*)null;
         }
         CXmlReader* thunk3 = this.m_reader;
@@ -66,16 +66,16 @@ public class AsmXmlReader_Mivaria
             CXmlReader* thunk4 = thunk3;
             // The parser contexts are released before the reader block that contains them is
             // deleted.
-            Module1.ax_releaseParser((AXParseContext*)((long)(nint)thunk4 + 40));
-            Module1.ax_releaseClassParser((AXClassContext*)thunk4);
+            NativeMethods.ax_releaseParser((AXParseContext*)((long)(nint)thunk4 + 40));
+            NativeMethods.ax_releaseClassParser((AXClassContext*)thunk4);
             // The read buffer pointer stored by ValidateFiles, which stays zero if no buffer was
             // allocated.
             int num = *(int*)((byte*)thunk4 + 1144);
             if (0 != num)
             {
-                Module1.delete((void*)num);
+                NativeMethods.delete((void*)num);
             }
-            Module1.delete((void*)thunk4);
+            NativeMethods.delete((void*)thunk4);
             this.m_reader = (CXmlReader*)null;
         }
     }
@@ -87,7 +87,7 @@ public class AsmXmlReader_Mivaria
     unsafe public int Open(string sXmlFilename, string sSchemaFilename)
     {
         // m_acXmlFilename must already point to a zeroed buffer big enough for the converted name.
-        Module1.CopyToAnsi(sXmlFilename, this.m_acXmlFilename);
+        NativeMethods.CopyToAnsi(sXmlFilename, this.m_acXmlFilename);
         sbyte* thunk2 = (sbyte*)this.m_acXmlFilename;
         sbyte* thunk;
         for (thunk = thunk2; *thunk != 0; thunk = (sbyte*)((nint)thunk + 1)) { }
@@ -96,7 +96,7 @@ public class AsmXmlReader_Mivaria
         {
             return -1;
         }
-        Module1.CopyToAnsi(sSchemaFilename, this.m_acSchemaFilename);
+        NativeMethods.CopyToAnsi(sSchemaFilename, this.m_acSchemaFilename);
         sbyte* thunk4 = (sbyte*)this.m_acSchemaFilename;
         sbyte* thunk3;
         for (thunk3 = thunk4; *thunk3 != 0; thunk3 = (sbyte*)((nint)thunk3 + 1)) { }
@@ -107,14 +107,14 @@ public class AsmXmlReader_Mivaria
         this.m_sXmlFilename = new string(this.m_acXmlFilename);
         this.m_sSchemaFilename = new string(this.m_acSchemaFilename);
         // 1672 bytes covers the highest offset used, the data name at 1412, plus 260 bytes.
-        CXmlReader* thunk5 = (CXmlReader*)Module1.@new(1672u);
+        CXmlReader* thunk5 = (CXmlReader*)NativeMethods.@new(1672u);
         bool thunk6 = false;
         CXmlReader* thunk7;
         try
         {
             if (thunk5 != null)
             {
-                thunk7 = Module1.InitializeReader(thunk5, this.m_acXmlFilename, this.m_acSchemaFilename);
+                thunk7 = NativeMethods.InitializeReader(thunk5, this.m_acXmlFilename, this.m_acSchemaFilename);
             }
             else
             {
@@ -127,7 +127,7 @@ public class AsmXmlReader_Mivaria
             // Deletes the block only if InitializeReader threw.
             if (thunk6 == false)
             {
-                Module1.delete((void*)thunk5);
+                NativeMethods.delete((void*)thunk5);
             }
         }
         this.m_reader = (CXmlReader*)thunk7;
@@ -135,11 +135,11 @@ public class AsmXmlReader_Mivaria
         {
             return -1;
         }
-        if (0 == Module1.ValidateFiles(thunk7))
+        if (0 == NativeMethods.ValidateFiles(thunk7))
         {
             return -1;
         }
-        AXElement* thunk8 = Module1.ParseDocument(this.m_reader);
+        AXElement* thunk8 = NativeMethods.ParseDocument(this.m_reader);
         this.m_allelems = (AXElement*)thunk8;
         if (0 == (nint)thunk8)
         {
