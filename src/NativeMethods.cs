@@ -85,10 +85,10 @@ internal partial class NativeMethods
         }
         // For example, sizes of 5000 and 3000 give a 7000 byte buffer.
         int* bufferSize = (int*)((byte*)thunk + 1148);
-        *bufferSize = (int)et(thunk, xmlFilename);
-        if ((int)et(thunk, schemaFilename) > *bufferSize)
+        *bufferSize = (int)GetFileSize(thunk, xmlFilename);
+        if ((int)GetFileSize(thunk, schemaFilename) > *bufferSize)
         {
-            *bufferSize = (int)et(thunk, schemaFilename);
+            *bufferSize = (int)GetFileSize(thunk, schemaFilename);
         }
         *bufferSize = *bufferSize + 2000;
         void* buffer = @new((uint)*bufferSize);
@@ -102,12 +102,12 @@ internal partial class NativeMethods
     /// </summary>
     internal unsafe static AXElement* ParseDocument(CXmlReader* thunk)
     {
-        ax_initialize((void*)cu, (void*)cv);
+        ax_initialize((void*)mallocPointer, (void*)freePointer);
         if (ax_initializeClassParser((AXClassContext*)thunk) != 0)
         {
             return (AXElement*)null;
         }
-        AXElementClass* thunk2 = ew(thunk);
+        AXElementClass* thunk2 = CompileSchema(thunk);
         *(int*)((byte*)thunk + 136) = (int)thunk2;
         if (thunk2 == null)
         {
@@ -118,12 +118,12 @@ internal partial class NativeMethods
         {
             return (AXElement*)null;
         }
-        AXElement* thunk3 = ex(thunk);
+        AXElement* thunk3 = ParseDataFile(thunk);
         *(int*)((byte*)thunk + 140) = (int)thunk3;
         if (thunk3 == null)
         {
             // Runs whenever parsing returns no root.
-            ev(thunk);
+            ReportParseError(thunk);
             return (AXElement*)null;
         }
         return thunk3;
@@ -139,13 +139,13 @@ internal partial class NativeMethods
     unsafe static readonly MallocFunction mallocFunction = malloc;
     unsafe static readonly FreeFunction freeFunction = free;
 
-    internal static readonly IntPtr cu = Marshal.GetFunctionPointerForDelegate(mallocFunction);
-    internal static readonly IntPtr cv = Marshal.GetFunctionPointerForDelegate(freeFunction);
+    internal static readonly IntPtr mallocPointer = Marshal.GetFunctionPointerForDelegate(mallocFunction);
+    internal static readonly IntPtr freePointer = Marshal.GetFunctionPointerForDelegate(freeFunction);
 
     /// <summary>
     /// Returns the size in bytes of the named file, or 0 when it is not found.
     /// </summary>
-    internal unsafe static uint et(CXmlReader* reader, sbyte* filename)
+    internal unsafe static uint GetFileSize(CXmlReader* reader, sbyte* filename)
     {
         _finddata64i32_t data;
         int handle = _findfirst64i32(filename, &data);
@@ -161,7 +161,7 @@ internal partial class NativeMethods
     /// Reads the schema named at offset 1152 into the read buffer and compiles it in the class
     /// context. Returns null when the file cannot be opened or the schema does not compile.
     /// </summary>
-    internal unsafe static AXElementClass* ew(CXmlReader* reader)
+    internal unsafe static AXElementClass* CompileSchema(CXmlReader* reader)
     {
         sbyte* text = ReadIntoBuffer(reader, (sbyte*)((byte*)reader + 1152));
         if (text == null)
@@ -175,7 +175,7 @@ internal partial class NativeMethods
     /// Reads the data file named at offset 1412 into the read buffer and parses it against the class
     /// stored at offset 136. Returns the root element, or null.
     /// </summary>
-    internal unsafe static AXElement* ex(CXmlReader* reader)
+    internal unsafe static AXElement* ParseDataFile(CXmlReader* reader)
     {
         sbyte* text = ReadIntoBuffer(reader, (sbyte*)((byte*)reader + 1412));
         if (text == null)
@@ -189,7 +189,7 @@ internal partial class NativeMethods
     /// <summary>
     /// Reports the parse context's error code, line and column through OutputDebugStringA.
     /// </summary>
-    internal unsafe static void ev(CXmlReader* reader)
+    internal unsafe static void ReportParseError(CXmlReader* reader)
     {
         int* context = (int*)((byte*)reader + 40);
         string message = string.Format("XML parse error {0} at line {1}, column {2}\n", context[0], context[1], context[2]);
