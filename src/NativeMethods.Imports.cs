@@ -13,7 +13,7 @@ internal partial class NativeMethods
 [DllImport("wincrt", EntryPoint = "operator_delete", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern void delete(void* p0);
+  unsafe public static extern void delete(void* block);
 #nullable enable
 /// <summary>
 /// Allocates raw memory. It returns null on failure, which the callers check.
@@ -21,7 +21,7 @@ internal partial class NativeMethods
 [DllImport("wincrt", EntryPoint = "operator_new", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern void* @new(uint p0);
+  unsafe public static extern void* @new(uint size);
 #nullable enable
 /// <summary>
 /// Converts wide characters to multibyte text. The count is a byte limit on the output, and the
@@ -30,7 +30,7 @@ internal partial class NativeMethods
 [DllImport("wincrt", EntryPoint = "crt_wcstombs", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern uint wcstombs(sbyte* p0, char* p1, uint p2);
+  unsafe public static extern uint wcstombs(sbyte* destination, char* source, uint count);
 #nullable enable
 /// <summary>
 /// The second argument is the chunk size, 16777216 where it is called. A nonzero return is treated
@@ -39,7 +39,7 @@ internal partial class NativeMethods
 [DllImport("asmxml", EntryPoint = "ax_initializeParser", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern int ax_initializeParser(AXParseContext* p0, uint p1);
+  unsafe public static extern int ax_initializeParser(AXParseContext* context, uint chunkSize);
 #nullable enable
 /// <summary>
 /// A nonzero return is treated as failure. The class context it sets up starts at offset 0 of the
@@ -48,22 +48,22 @@ internal partial class NativeMethods
 [DllImport("asmxml", EntryPoint = "ax_initializeClassParser", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern int ax_initializeClassParser(AXClassContext* p0);
+  unsafe public static extern int ax_initializeClassParser(AXClassContext* context);
 #nullable enable
 [DllImport("wincrt", EntryPoint = "crt_malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern void* malloc(uint p0);
+  unsafe public static extern void* malloc(uint size);
 #nullable enable
 [DllImport("wincrt", EntryPoint = "crt_free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern void free(void* p0);
+  unsafe public static extern void free(void* block);
 #nullable enable
 [DllImport("asmxml", EntryPoint = "ax_initialize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern void ax_initialize(void* p0, void* p1);
+  unsafe public static extern void ax_initialize(void* mallocPointer, void* freePointer);
 #nullable enable
 /// <summary>
 /// Parses the given text against an element class. The last argument is passed through as is.
@@ -71,42 +71,42 @@ internal partial class NativeMethods
 [DllImport("asmxml", EntryPoint = "ax_parse", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern AXElement* ax_parse(AXParseContext* p0, sbyte* p1, AXElementClass* p2, int p3);
+  unsafe public static extern AXElement* ax_parse(AXParseContext* context, sbyte* text, AXElementClass* documentClass, int strict);
 #nullable enable
 [DllImport("asmxml", EntryPoint = "ax_classFromString", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern AXElementClass* ax_classFromString(sbyte* p0, AXClassContext* p1);
+  unsafe public static extern AXElementClass* ax_classFromString(sbyte* text, AXClassContext* context);
 #nullable enable
 [DllImport("libc", EntryPoint = "fclose", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern int fclose(_iobuf* p0);
+  unsafe public static extern int fclose(_iobuf* file);
 #nullable enable
 [DllImport("libc", EntryPoint = "fread", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern uint fread(void* p0, uint p1, uint p2, _iobuf* p3);
+  unsafe public static extern uint fread(void* buffer, uint size, uint count, _iobuf* file);
 #nullable enable
 [DllImport("libc", EntryPoint = "fopen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern _iobuf* fopen(sbyte* p0, sbyte* p1);
+  unsafe public static extern _iobuf* fopen(sbyte* filename, sbyte* mode);
 #nullable enable
 [DllImport("wincrt", EntryPoint = "OutputDebugStringA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern void OutputDebugStringA(sbyte* p0);
+  unsafe public static extern void OutputDebugStringA(sbyte* text);
 #nullable enable
 [DllImport("wincrt", EntryPoint = "_findclose", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  public static extern int _findclose(int p0);
+  public static extern int _findclose(int handle);
 #nullable enable
 [DllImport("wincrt", EntryPoint = "_findfirst64i32", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern int _findfirst64i32(sbyte* p0, _finddata64i32_t* p1);
+  unsafe public static extern int _findfirst64i32(sbyte* filename, _finddata64i32_t* data);
 #nullable enable
 /// <summary>
 /// With mode 0 this only tests whether the file exists, and it returns 0 when it does.
@@ -114,7 +114,7 @@ internal partial class NativeMethods
 [DllImport("libc", EntryPoint = "access", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern int _access(sbyte* p0, int p1);
+  unsafe public static extern int _access(sbyte* filename, int mode);
 #nullable enable
 /// <summary>
 /// Called by Close before the reader block is deleted, because the context lives inside that block.
@@ -122,7 +122,7 @@ internal partial class NativeMethods
 [DllImport("asmxml", EntryPoint = "ax_releaseClassParser", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern int ax_releaseClassParser(AXClassContext* p0);
+  unsafe public static extern int ax_releaseClassParser(AXClassContext* context);
 #nullable enable
 /// <summary>
 /// Takes the parse context at offset 40 of the reader block and must be called before that block is
@@ -131,5 +131,5 @@ internal partial class NativeMethods
 [DllImport("asmxml", EntryPoint = "ax_releaseParser", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 [MethodImpl(MethodImplOptions.Unmanaged)]
 [SuppressUnmanagedCodeSecurity]
-  unsafe public static extern int ax_releaseParser(AXParseContext* p0);
+  unsafe public static extern int ax_releaseParser(AXParseContext* context);
 }

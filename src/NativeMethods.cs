@@ -71,28 +71,28 @@ internal partial class NativeMethods
     /// Returns 1 only when both files exist and the read buffer at offset 1144 was allocated. The
     /// buffer is sized to the larger file plus 2000 bytes.
     /// </summary>
-    internal unsafe static int ValidateFiles(CXmlReader* thunk)
+    internal unsafe static int ValidateFiles(CXmlReader* reader)
     {
-        sbyte* xmlFilename = (sbyte*)((byte*)thunk + 1412);
+        sbyte* xmlFilename = (sbyte*)((byte*)reader + 1412);
         if (xmlFilename == null || *xmlFilename == 0 || _access(xmlFilename, 0) != 0)
         {
             return 0;
         }
-        sbyte* schemaFilename = (sbyte*)((byte*)thunk + 1152);
+        sbyte* schemaFilename = (sbyte*)((byte*)reader + 1152);
         if (schemaFilename == null || *schemaFilename == 0 || _access(schemaFilename, 0) != 0)
         {
             return 0;
         }
         // For example, sizes of 5000 and 3000 give a 7000 byte buffer.
-        int* bufferSize = (int*)((byte*)thunk + 1148);
-        *bufferSize = (int)GetFileSize(thunk, xmlFilename);
-        if ((int)GetFileSize(thunk, schemaFilename) > *bufferSize)
+        int* bufferSize = (int*)((byte*)reader + 1148);
+        *bufferSize = (int)GetFileSize(reader, xmlFilename);
+        if ((int)GetFileSize(reader, schemaFilename) > *bufferSize)
         {
-            *bufferSize = (int)GetFileSize(thunk, schemaFilename);
+            *bufferSize = (int)GetFileSize(reader, schemaFilename);
         }
         *bufferSize = *bufferSize + 2000;
         void* buffer = @new((uint)*bufferSize);
-        *(int*)((byte*)thunk + 1144) = (int)buffer;
+        *(int*)((byte*)reader + 1144) = (int)buffer;
         return buffer != null ? 1 : 0;
     }
 
@@ -100,33 +100,33 @@ internal partial class NativeMethods
     /// Returns null on any failure. The class and root pointers are stored at offsets 136 and 140
     /// so that Close can release them.
     /// </summary>
-    internal unsafe static AXElement* ParseDocument(CXmlReader* thunk)
+    internal unsafe static AXElement* ParseDocument(CXmlReader* reader)
     {
         ax_initialize((void*)mallocPointer, (void*)freePointer);
-        if (ax_initializeClassParser((AXClassContext*)thunk) != 0)
+        if (ax_initializeClassParser((AXClassContext*)reader) != 0)
         {
             return (AXElement*)null;
         }
-        AXElementClass* thunk2 = CompileSchema(thunk);
-        *(int*)((byte*)thunk + 136) = (int)thunk2;
-        if (thunk2 == null)
+        AXElementClass* elementClass = CompileSchema(reader);
+        *(int*)((byte*)reader + 136) = (int)elementClass;
+        if (elementClass == null)
         {
             return (AXElement*)null;
         }
         // The parse context sits at offset 40 and is given a 16 MiB (16777216 byte) chunk size.
-        if (ax_initializeParser((AXParseContext*)((byte*)thunk + 40), 16777216u) != 0)
+        if (ax_initializeParser((AXParseContext*)((byte*)reader + 40), 16777216u) != 0)
         {
             return (AXElement*)null;
         }
-        AXElement* thunk3 = ParseDataFile(thunk);
-        *(int*)((byte*)thunk + 140) = (int)thunk3;
-        if (thunk3 == null)
+        AXElement* root = ParseDataFile(reader);
+        *(int*)((byte*)reader + 140) = (int)root;
+        if (root == null)
         {
             // Runs whenever parsing returns no root.
-            ReportParseError(thunk);
+            ReportParseError(reader);
             return (AXElement*)null;
         }
-        return thunk3;
+        return root;
     }
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]

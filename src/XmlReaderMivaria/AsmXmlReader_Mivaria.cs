@@ -48,34 +48,34 @@ public class AsmXmlReader_Mivaria
     /// </summary>
     unsafe public void Close()
     {
-        sbyte* thunk = this.m_acXmlFilename;
-        if (0 != (long)(nint)thunk)
+        sbyte* xmlFilename = this.m_acXmlFilename;
+        if (0 != (long)(nint)xmlFilename)
         {
-            NativeMethods.delete((void*)thunk);
+            NativeMethods.delete((void*)xmlFilename);
             this.m_acXmlFilename = (sbyte*)null;
         }
-        sbyte* thunk2 = this.m_acSchemaFilename;
-        if (0 != (long)(nint)thunk2)
+        sbyte* schemaFilename = this.m_acSchemaFilename;
+        if (0 != (long)(nint)schemaFilename)
         {
-            NativeMethods.delete((void*)thunk2);
+            NativeMethods.delete((void*)schemaFilename);
             this.m_acSchemaFilename = (sbyte*)null;
         }
-        CXmlReader* thunk3 = this.m_reader;
-        if (0 != (long)(nint)thunk3)
+        CXmlReader* reader = this.m_reader;
+        if (0 != (long)(nint)reader)
         {
-            CXmlReader* thunk4 = thunk3;
+            CXmlReader* block = reader;
             // The parser contexts are released before the reader block that contains them is
             // deleted.
-            NativeMethods.ax_releaseParser((AXParseContext*)((long)(nint)thunk4 + 40));
-            NativeMethods.ax_releaseClassParser((AXClassContext*)thunk4);
+            NativeMethods.ax_releaseParser((AXParseContext*)((long)(nint)block + 40));
+            NativeMethods.ax_releaseClassParser((AXClassContext*)block);
             // The read buffer pointer stored by ValidateFiles, which stays zero if no buffer was
             // allocated.
-            int num = *(int*)((byte*)thunk4 + 1144);
-            if (0 != num)
+            int buffer = *(int*)((byte*)block + 1144);
+            if (0 != buffer)
             {
-                NativeMethods.delete((void*)num);
+                NativeMethods.delete((void*)buffer);
             }
-            NativeMethods.delete((void*)thunk4);
+            NativeMethods.delete((void*)block);
             this.m_reader = (CXmlReader*)null;
         }
     }
@@ -88,67 +88,67 @@ public class AsmXmlReader_Mivaria
     {
         // m_acXmlFilename must already point to a zeroed buffer big enough for the converted name.
         NativeMethods.CopyToAnsi(sXmlFilename, this.m_acXmlFilename);
-        sbyte* thunk2 = (sbyte*)this.m_acXmlFilename;
-        sbyte* thunk;
-        for (thunk = thunk2; *thunk != 0; thunk = (sbyte*)((nint)thunk + 1)) { }
+        sbyte* xmlName = (sbyte*)this.m_acXmlFilename;
+        sbyte* xmlEnd;
+        for (xmlEnd = xmlName; *xmlEnd != 0; xmlEnd = (sbyte*)((nint)xmlEnd + 1)) { }
         // An empty converted name is rejected before any reader memory is allocated.
-        if ((nuint)((nint)thunk - (nint)thunk2) < (nuint)(nint)1)
+        if ((nuint)((nint)xmlEnd - (nint)xmlName) < (nuint)(nint)1)
         {
             return -1;
         }
         NativeMethods.CopyToAnsi(sSchemaFilename, this.m_acSchemaFilename);
-        sbyte* thunk4 = (sbyte*)this.m_acSchemaFilename;
-        sbyte* thunk3;
-        for (thunk3 = thunk4; *thunk3 != 0; thunk3 = (sbyte*)((nint)thunk3 + 1)) { }
-        if ((nuint)((nint)thunk3 - (nint)thunk4) < (nuint)(nint)1)
+        sbyte* schemaName = (sbyte*)this.m_acSchemaFilename;
+        sbyte* schemaEnd;
+        for (schemaEnd = schemaName; *schemaEnd != 0; schemaEnd = (sbyte*)((nint)schemaEnd + 1)) { }
+        if ((nuint)((nint)schemaEnd - (nint)schemaName) < (nuint)(nint)1)
         {
             return -1;
         }
         this.m_sXmlFilename = new string(this.m_acXmlFilename);
         this.m_sSchemaFilename = new string(this.m_acSchemaFilename);
         // 1672 bytes covers the highest offset used, the data name at 1412, plus 260 bytes.
-        CXmlReader* thunk5 = (CXmlReader*)NativeMethods.@new(1672u);
-        bool thunk6 = false;
-        CXmlReader* thunk7;
+        CXmlReader* block = (CXmlReader*)NativeMethods.@new(1672u);
+        bool initialized = false;
+        CXmlReader* reader;
         try
         {
-            if (thunk5 != null)
+            if (block != null)
             {
-                thunk7 = NativeMethods.InitializeReader(thunk5, this.m_acXmlFilename, this.m_acSchemaFilename);
+                reader = NativeMethods.InitializeReader(block, this.m_acXmlFilename, this.m_acSchemaFilename);
             }
             else
             {
-                thunk7 = (CXmlReader*)null;
+                reader = (CXmlReader*)null;
             }
-            thunk6 = true;
+            initialized = true;
         }
         finally
         {
             // Deletes the block only if InitializeReader threw.
-            if (thunk6 == false)
+            if (initialized == false)
             {
-                NativeMethods.delete((void*)thunk5);
+                NativeMethods.delete((void*)block);
             }
         }
-        this.m_reader = (CXmlReader*)thunk7;
-        if (0 == (nint)thunk7)
+        this.m_reader = (CXmlReader*)reader;
+        if (0 == (nint)reader)
         {
             return -1;
         }
-        if (0 == NativeMethods.ValidateFiles(thunk7))
+        if (0 == NativeMethods.ValidateFiles(reader))
         {
             return -1;
         }
-        AXElement* thunk8 = NativeMethods.ParseDocument(this.m_reader);
-        this.m_allelems = (AXElement*)thunk8;
-        if (0 == (nint)thunk8)
+        AXElement* root = NativeMethods.ParseDocument(this.m_reader);
+        this.m_allelems = (AXElement*)root;
+        if (0 == (nint)root)
         {
             return -1;
         }
         // Offset 8 of an element holds its first child, and offset 4 holds the next sibling.
-        AXElement* thunk9 = (AXElement*)*(int*)((byte*)thunk8 + 8);
-        this.m_nextelem = (AXElement*)thunk9;
-        if (thunk9 != null)
+        AXElement* firstChild = (AXElement*)*(int*)((byte*)root + 8);
+        this.m_nextelem = (AXElement*)firstChild;
+        if (firstChild != null)
         {
             do
             {
