@@ -31,7 +31,6 @@ public class AsmXmlReader_Mivaria
     static AsmXmlReader_Mivaria()
     {
         AsmXmlReader_Mivaria._instance_cnt = 0;
-        AsmXmlReader_Mivaria._instance_cnt = 0;
     }
 
     /// <summary>
@@ -63,19 +62,18 @@ public class AsmXmlReader_Mivaria
         CXmlReader* reader = this.m_reader;
         if (0 != (long)(nint)reader)
         {
-            CXmlReader* block = reader;
             // The parser contexts are released before the reader block that contains them is
             // deleted.
-            NativeMethods.ax_releaseParser((AXParseContext*)((long)(nint)block + 40));
-            NativeMethods.ax_releaseClassParser((AXClassContext*)block);
+            NativeMethods.ax_releaseParser((AXParseContext*)((byte*)reader + 40));
+            NativeMethods.ax_releaseClassParser((AXClassContext*)reader);
             // The read buffer pointer stored by ValidateFiles, which stays zero if no buffer was
             // allocated.
-            int buffer = *(int*)((byte*)block + 1144);
+            int buffer = *(int*)((byte*)reader + 1144);
             if (0 != buffer)
             {
                 NativeMethods.delete((void*)buffer);
             }
-            NativeMethods.delete((void*)block);
+            NativeMethods.delete((void*)reader);
             this.m_reader = (CXmlReader*)null;
         }
     }
@@ -90,17 +88,17 @@ public class AsmXmlReader_Mivaria
         NativeMethods.CopyToAnsi(sXmlFilename, this.m_acXmlFilename);
         sbyte* xmlName = (sbyte*)this.m_acXmlFilename;
         sbyte* xmlEnd;
-        for (xmlEnd = xmlName; *xmlEnd != 0; xmlEnd = (sbyte*)((nint)xmlEnd + 1)) { }
+        for (xmlEnd = xmlName; *xmlEnd != 0; xmlEnd++) { }
         // An empty converted name is rejected before any reader memory is allocated.
-        if ((nuint)((nint)xmlEnd - (nint)xmlName) < (nuint)(nint)1)
+        if (xmlEnd - xmlName < 1)
         {
             return -1;
         }
         NativeMethods.CopyToAnsi(sSchemaFilename, this.m_acSchemaFilename);
         sbyte* schemaName = (sbyte*)this.m_acSchemaFilename;
         sbyte* schemaEnd;
-        for (schemaEnd = schemaName; *schemaEnd != 0; schemaEnd = (sbyte*)((nint)schemaEnd + 1)) { }
-        if ((nuint)((nint)schemaEnd - (nint)schemaName) < (nuint)(nint)1)
+        for (schemaEnd = schemaName; *schemaEnd != 0; schemaEnd++) { }
+        if (schemaEnd - schemaName < 1)
         {
             return -1;
         }
