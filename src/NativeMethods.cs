@@ -38,7 +38,7 @@ internal partial class NativeMethods
     /// </summary>
     internal unsafe static CXmlReader* InitializeReader(CXmlReader* reader, sbyte* xmlFilename, sbyte* schemaFilename)
     {
-        for (int i = 0; i < 1672; i++)
+        for (int i = 0; i < sizeof(CXmlReader); i++)
         {
             ((byte*)reader)[i] = 0;
         }
@@ -166,7 +166,7 @@ internal partial class NativeMethods
         sbyte* text = ReadIntoBuffer(reader, (sbyte*)((byte*)reader + 1152));
         if (text == null)
         {
-            return (AXElementClass*)null;
+            return null;
         }
         return ax_classFromString(text, (AXClassContext*)reader);
     }
@@ -180,7 +180,7 @@ internal partial class NativeMethods
         sbyte* text = ReadIntoBuffer(reader, (sbyte*)((byte*)reader + 1412));
         if (text == null)
         {
-            return (AXElement*)null;
+            return null;
         }
         AXElementClass* elementClass = (AXElementClass*)*(int*)((byte*)reader + 136);
         return ax_parse((AXParseContext*)((byte*)reader + 40), text, elementClass, 1);
@@ -208,7 +208,7 @@ internal partial class NativeMethods
         _iobuf* file = fopen(filename, mode);
         if (file == null)
         {
-            return (sbyte*)null;
+            return null;
         }
         sbyte* buffer = (sbyte*)*(int*)((byte*)reader + 1144);
         uint length = fread(buffer, 1u, (uint)(*(int*)((byte*)reader + 1148) - 1), file);
